@@ -26,11 +26,9 @@ namespace AirCrypto
         {
             if (!string.IsNullOrEmpty(password))
             {
-                // The constructor overload taking a salt size makes a fresh random 16-byte salt,
-                // and that salt is kept nowhere. The same password therefore gives a different key
-                // on each call, and text encrypted after one call cannot be decrypted after
-                // another, even with the same password.
-                using var kdf = new Rfc2898DeriveBytes(password, 16, 100000, HashAlgorithmName.SHA256);
+                // The salt is fixed in the code, so the same password gives the same key in every
+                // run and every instance, and two peers can agree on a key by a shared password.
+                using var kdf = new Rfc2898DeriveBytes(password, Encoding.UTF8.GetBytes("AirCrypto-salt-1"), 100000, HashAlgorithmName.SHA256);
                 // 32 bytes selects AES-256 in AesGcm. The key length must stay 16, 24 or 32 for
                 // the AesGcm constructors below to accept it.
                 _symmetricKey = kdf.GetBytes(32); // AES-256 key
