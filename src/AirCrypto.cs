@@ -370,10 +370,11 @@ namespace AirCrypto
                 // The input is raw Base64 of PKCS#1 DER. PEM text with header lines fails
                 // FromBase64String.
                 byte[] publicKeyBytes = Convert.FromBase64String(pemString);
-                // The field is replaced before the import. If the import fails, the peer key is a
-                // fresh key object rather than the previous peer key.
-                _peerPublicKey = RSA.Create();
-                _peerPublicKey.ImportRSAPublicKey(publicKeyBytes, out _);
+                // The field is replaced only after the import succeeds. If the import fails, the
+                // previous peer key (or none) stays.
+                var peerPublicKey = RSA.Create();
+                peerPublicKey.ImportRSAPublicKey(publicKeyBytes, out _);
+                _peerPublicKey = peerPublicKey;
             }
             catch (Exception ex)
             {
