@@ -408,9 +408,10 @@ namespace AirCrypto
                 {
                     while (!cts.Token.IsCancellationRequested)
                     {
-                        // Cancellation does not interrupt this pending read. The loop ends only
-                        // when the peer closes the connection (null) or the stream throws.
-                        string encryptedMsg = await reader.ReadLineAsync();
+                        // Cancellation ends this pending read as well, so quitting does not
+                        // wait for the peer. The loop also ends when the peer closes the
+                        // connection (null) or the stream throws.
+                        string encryptedMsg = await reader.ReadLineAsync(cts.Token);
                         if (encryptedMsg == null) break;
 
                         string msg = DecryptSymmetricMessage(encryptedMsg);
@@ -419,6 +420,8 @@ namespace AirCrypto
                     }
                 }
                 catch { }
+                // Whatever ended the loop, the input loop leaves the chat at its next line.
+                cts.Cancel();
             }
 
             var receiveTask = ReceiveMessagesAsync();
@@ -431,7 +434,7 @@ namespace AirCrypto
                     var input = Console.ReadLine();
                     // Matching is case-insensitive. A null input (end of console input) is not
                     // sent, and the loop keeps prompting.
-                    if (input?.ToLower() == "quit") break;
+                    if (input?.ToLower() == "quit" || cts.IsCancellationRequested) break;
 
                     if (input != null)
                     {
@@ -444,8 +447,7 @@ namespace AirCrypto
             finally
             {
                 cts.Cancel();
-                // Waits for the receive loop, which returns only when its pending read completes
-                // or fails.
+                // Waits for the receive loop, whose pending read the cancellation above ends.
                 await receiveTask;
                 listener.Stop();
             }
@@ -472,7 +474,7 @@ namespace AirCrypto
                     while (!cts.Token.IsCancellationRequested)
                     {
                         // Same line framing as the server: one Base64 message per line.
-                        string encryptedMsg = await reader.ReadLineAsync();
+                        string encryptedMsg = await reader.ReadLineAsync(cts.Token);
                         if (encryptedMsg == null) break;
 
                         string msg = DecryptSymmetricMessage(encryptedMsg);
@@ -481,6 +483,8 @@ namespace AirCrypto
                     }
                 }
                 catch { }
+                // Whatever ended the loop, the input loop leaves the chat at its next line.
+                cts.Cancel();
             }
 
             var receiveTask = ReceiveMessagesAsync();
@@ -491,7 +495,7 @@ namespace AirCrypto
                 {
                     Console.Write("You: ");
                     var input = Console.ReadLine();
-                    if (input?.ToLower() == "quit") break;
+                    if (input?.ToLower() == "quit" || cts.IsCancellationRequested) break;
 
                     if (input != null)
                     {
@@ -504,8 +508,8 @@ namespace AirCrypto
             finally
             {
                 cts.Cancel();
-                // The stream is disposed only after this await, so the wait lasts until the server
-                // side closes or the read errors.
+                // The cancellation above ends the pending read, so this wait is short, and the
+                // stream is disposed after it.
                 await receiveTask;
             }
         }
