@@ -386,8 +386,17 @@ namespace AirCrypto
         public async Task ChatServerAsync(int port = 12345)
         {
             // Bound to loopback, so only clients on the same machine can connect.
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, port);
-            listener.Start();
+            System.Net.Sockets.TcpListener listener;
+            try
+            {
+                listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, port);
+                listener.Start();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"Failed to start server: {ex.Message}");
+                return;
+            }
             Console.WriteLine($"Server listening on port {port}...");
 
             // Accepts exactly one client. After that chat ends, the listener is stopped.
@@ -457,8 +466,15 @@ namespace AirCrypto
         public async Task ChatClientAsync(string host = "localhost", int port = 12345)
         {
             using var client = new System.Net.Sockets.TcpClient();
-            // A failed connection throws out of this method. There is no catch here.
-            await client.ConnectAsync(host, port);
+            try
+            {
+                await client.ConnectAsync(host, port);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"Failed to connect: {ex.Message}");
+                return;
+            }
             Console.WriteLine($"Connected to server");
 
             using var stream = client.GetStream();
@@ -694,8 +710,12 @@ namespace AirCrypto
                     case "15":
                         Console.Write("Enter port (default 12345): ");
                         var portStr = Console.ReadLine();
-                        // A non-numeric port makes int.Parse throw.
-                        int port = string.IsNullOrEmpty(portStr) ? 12345 : int.Parse(portStr);
+                        int port = 12345;
+                        if (!string.IsNullOrEmpty(portStr) && !int.TryParse(portStr, out port))
+                        {
+                            Console.WriteLine("Invalid port.");
+                            break;
+                        }
                         await crypto.ChatServerAsync(port);
                         break;
 
@@ -707,7 +727,12 @@ namespace AirCrypto
                         portStr = Console.ReadLine();
                         // Reuses the portStr and port variables declared in case "15", which share
                         // the switch scope.
-                        port = string.IsNullOrEmpty(portStr) ? 12345 : int.Parse(portStr);
+                        port = 12345;
+                        if (!string.IsNullOrEmpty(portStr) && !int.TryParse(portStr, out port))
+                        {
+                            Console.WriteLine("Invalid port.");
+                            break;
+                        }
                         await crypto.ChatClientAsync(host, port);
                         break;
 

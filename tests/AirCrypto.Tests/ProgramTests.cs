@@ -71,6 +71,24 @@ namespace AirCrypto.Tests
             run.Exit();
         }
 
+        // Jobs 15 and 16 with a port that is not a number, a port already taken and no server at
+        // all: each is reported, and the menu is shown again.
+        [Fact]
+        public void ChatReportsABadPortOrAMissingServerAndStaysInTheMenu()
+        {
+            var taken = new TcpListener(IPAddress.Loopback, 0);
+            taken.Start();
+            var port = ((IPEndPoint)taken.LocalEndpoint).Port.ToString();
+
+            using var run = new ProgramRun();
+            run.WaitFor("Invalid port.", run.Type("15", "abc"));
+            run.WaitFor("Invalid port.", run.Type("16", "", "abc"));
+            run.WaitFor("Failed to start server", run.Type("15", port));
+            taken.Stop();
+            run.WaitFor("Failed to connect", run.Type("16", "", port));
+            run.Exit();
+        }
+
         // Jobs 15 and 16: one line each way, then one side quits and is back at the menu at once;
         // the other side's next line finds its peer gone and brings it back to the menu too.
         [Theory]
