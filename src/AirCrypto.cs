@@ -441,9 +441,9 @@ namespace AirCrypto
                 {
                     Console.Write("You: ");
                     var input = Console.ReadLine();
-                    // Matching is case-insensitive. A null input (end of console input) is not
-                    // sent, and the loop keeps prompting.
-                    if (input?.ToLower() == "quit" || cts.IsCancellationRequested) break;
+                    // Matching is case-insensitive. A null input (end of console input) ends the
+                    // chat like quit.
+                    if (input == null || input.ToLower() == "quit" || cts.IsCancellationRequested) break;
 
                     if (input != null)
                     {
@@ -511,7 +511,7 @@ namespace AirCrypto
                 {
                     Console.Write("You: ");
                     var input = Console.ReadLine();
-                    if (input?.ToLower() == "quit" || cts.IsCancellationRequested) break;
+                    if (input == null || input.ToLower() == "quit" || cts.IsCancellationRequested) break;
 
                     if (input != null)
                     {
@@ -737,6 +737,7 @@ namespace AirCrypto
                         break;
 
                     case "0":
+                    case null:
                         return;
 
                     default:
