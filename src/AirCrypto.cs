@@ -363,7 +363,7 @@ namespace AirCrypto
         }
 
         // Import peer's public key from Base64 format
-        public void ImportPeerPublicKey(string pemString)
+        public bool ImportPeerPublicKey(string pemString)
         {
             try
             {
@@ -375,10 +375,12 @@ namespace AirCrypto
                 var peerPublicKey = RSA.Create();
                 peerPublicKey.ImportRSAPublicKey(publicKeyBytes, out _);
                 _peerPublicKey = peerPublicKey;
+                return true;
             }
             catch (Exception ex)
             {
                 Console.WriteLine($"Failed to import public key: {ex.Message}");
+                return false;
             }
         }
 
@@ -590,8 +592,8 @@ namespace AirCrypto
                         var peerKey = Console.ReadLine();
                         if (!string.IsNullOrEmpty(peerKey))
                         {
-                            crypto.ImportPeerPublicKey(peerKey);
-                            Console.WriteLine("Peer public key imported.");
+                            if (crypto.ImportPeerPublicKey(peerKey))
+                                Console.WriteLine("Peer public key imported.");
                         }
                         break;
 
