@@ -388,10 +388,10 @@ namespace AirCrypto
         public async Task ChatServerAsync(int port = 12345)
         {
             // Bound to loopback, so only clients on the same machine can connect.
-            System.Net.Sockets.TcpListener listener;
+            TcpListener listener;
             try
             {
-                listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, port);
+                listener = new TcpListener(IPAddress.Loopback, port);
                 listener.Start();
             }
             catch (Exception ex)
@@ -467,7 +467,7 @@ namespace AirCrypto
         // Start chat client
         public async Task ChatClientAsync(string host = "localhost", int port = 12345)
         {
-            using var client = new System.Net.Sockets.TcpClient();
+            using var client = new TcpClient();
             try
             {
                 await client.ConnectAsync(host, port);
@@ -477,7 +477,7 @@ namespace AirCrypto
                 Console.WriteLine($"Failed to connect: {ex.Message}");
                 return;
             }
-            Console.WriteLine($"Connected to server");
+            Console.WriteLine("Connected to server");
 
             using var stream = client.GetStream();
             using var reader = new StreamReader(stream, Encoding.UTF8);
