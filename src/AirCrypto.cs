@@ -363,13 +363,13 @@ namespace AirCrypto
         }
 
         // Import peer's public key from Base64 format
-        public bool ImportPeerPublicKey(string pemString)
+        public bool ImportPeerPublicKey(string publicKeyBase64)
         {
             try
             {
                 // The input is raw Base64 of PKCS#1 DER. PEM text with header lines fails
                 // FromBase64String.
-                byte[] publicKeyBytes = Convert.FromBase64String(pemString);
+                byte[] publicKeyBytes = Convert.FromBase64String(publicKeyBase64);
                 // The field is replaced only after the import succeeds. If the import fails, the
                 // previous peer key (or none) stays.
                 var peerPublicKey = RSA.Create();
