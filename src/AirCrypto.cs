@@ -354,12 +354,7 @@ namespace AirCrypto
 
             // The key is exported as PKCS#1 RSAPublicKey DER, not SubjectPublicKeyInfo.
             // ImportPeerPublicKey expects this same form.
-            RSAParameters parameters = _publicKey.ExportParameters(false);
-            using (RSA tempRSA = RSA.Create())
-            {
-                tempRSA.ImportParameters(parameters);
-                return Convert.ToBase64String(tempRSA.ExportRSAPublicKey());
-            }
+            return Convert.ToBase64String(_publicKey.ExportRSAPublicKey());
         }
 
         // Import peer's public key from Base64 format
