@@ -442,12 +442,9 @@ namespace AirCrypto
                     // chat like quit.
                     if (input == null || input.ToLower() == "quit" || cts.IsCancellationRequested) break;
 
-                    if (input != null)
-                    {
-                        var encrypted = EncryptSymmetricMessage(input);
-                        if (encrypted != null)
-                            await writer.WriteLineAsync(encrypted);
-                    }
+                    var encrypted = EncryptSymmetricMessage(input);
+                    if (encrypted != null)
+                        await writer.WriteLineAsync(encrypted);
                 }
             }
             finally
@@ -510,12 +507,9 @@ namespace AirCrypto
                     var input = Console.ReadLine();
                     if (input == null || input.ToLower() == "quit" || cts.IsCancellationRequested) break;
 
-                    if (input != null)
-                    {
-                        var encrypted = EncryptSymmetricMessage(input);
-                        if (encrypted != null)
-                            await writer.WriteLineAsync(encrypted);
-                    }
+                    var encrypted = EncryptSymmetricMessage(input);
+                    if (encrypted != null)
+                        await writer.WriteLineAsync(encrypted);
                 }
             }
             finally
